@@ -1,0 +1,13 @@
+using System;
+
+namespace PKHunter
+{
+    class errorLogging
+    {
+
+        internal static void LogError(string logFile, Exception ex)
+        {
+            
+        }
+    }
+}
