@@ -1,6 +1,5 @@
 using System;
 using Decal.Adapter;
-using MyClasses.MetaViewWrappers;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 using Decal.Interop.Filters;
@@ -33,7 +32,7 @@ namespace PKHunter
 
         public Kill(WorldObject victim,WorldObject killshot,int landCell, DateTime time)
         {
-            this.time = DateTime.Now;
+            this.time = time;
 
             UpdateKillShot(killshot);
             UpdateVictim(victim);

@@ -15,7 +15,6 @@ namespace PKHunter
 	
 	using Decal.Adapter;
 	using Decal.Adapter.Wrappers;
-	using Decal.Interop.Core;
 	using Decal.Interop.Net;
 	using Decal.Interop.Filters;
 	
@@ -24,7 +23,7 @@ namespace PKHunter
 	using LongValueKey = Decal.Interop.Filters.LongValueKey;
 	using StringValueKey = Decal.Interop.Filters.StringValueKey;
 	using WorldChangeType = Decal.Interop.Filters.WorldChangeType;
-	using My.Errors;
+	using ControlEventArgs = Decal.Adapter.ControlEventArgs;
 	
 	
 	[ WireUpControlEvents ]
@@ -59,7 +58,7 @@ namespace PKHunter
 		private const int REQUEST_GET_STATS = 5;
 
 
-        private const string WEBSITE = "http://killboard.example/";
+        private readonly string WEBSITE = Environment.GetEnvironmentVariable( "KILLBOARD_URL" ) ?? "http://killboard.example/";
         
 
         private Decal.Interop.Net.WebRequest webRequest;
@@ -162,21 +161,25 @@ namespace PKHunter
                     case BUTTON_SORT_KILLED_BY_KILLER: // kills sort by killer
                         {
                             DEBUG( "kills sort by killer" );
+                            SortList( listKilled, COLUMN_COUNT + 1, COLUMN_NAME, false );
                         } break;
 
                     case BUTTON_SORT_KILLED_BY_COUNT: // kills sort by count
                         {
                             DEBUG( "kills sort by count" );
+                            SortList( listKilled, COLUMN_COUNT + 1, COLUMN_COUNT, true );
                         } break;
 
                     case BUTTON_SORT_WITNESSED_BY_KILLER: // witnessed sort by killer
                         {
                             DEBUG( "witnessed by sort by killer" );
+                            SortList( listWitnessed, COLUMN_TIME + 1, COLUMN_KILLER, false );
                         } break;
 
                     case BUTTON_SORT_WITNESSED_BY_VICTIM: // witnessed sort by victim
                         {
                             DEBUG( "witnessed by sort by victim" );
+                            SortList( listWitnessed, COLUMN_TIME + 1, COLUMN_VICTIM, false );
                         } break;
                     
                     case BUTTON_SEND: // send now
@@ -187,11 +190,13 @@ namespace PKHunter
                     case BUTTON_SORT_KILLED_BY_BY_KILLER: // killed by sort by killer
                         {
                             DEBUG( "killed by sort by killer" );
+                            SortList( listKilledBy, COLUMN_COUNT + 1, COLUMN_NAME, false );
                         } break;
 
                     case BUTTON_SORT_KILLED_BY_BY_COUNT: // killed by sort by count
                         {
                             DEBUG( "killed by sort by count" );
+                            SortList( listKilledBy, COLUMN_COUNT + 1, COLUMN_COUNT, true );
                         } break;
 
                     case BUTTON_CHECK_UPDATE:
@@ -244,6 +249,18 @@ namespace PKHunter
             }
 
         }
+
+		private void initEchoEvents()
+		{
+			echoFilter = Host.EchoFilter;
+			echoFilter.EchoMessage += new EchoMessageEventHandler( echoFilter_EchoMessage );
+		}
+
+		private void destroyEchoEvents()
+		{
+			Marshal.ReleaseComObject( echoFilter );
+			echoFilter = null;
+		}
 
 		void echoFilter_EchoMessage( IMessage pMsg )
 		{
@@ -342,6 +359,7 @@ namespace PKHunter
 
 
                         kills.Add( new Kill( killsObject, killerObject, Host.Actions.Landcell, currentTime ) );
+						SetUpdateText( "Waiting: " + ( ++waitingUpdates ) );
 						
 						AddKill( null, killedName, killerLevel, killedLevel, killerName, ( float )ns, ( float )ew, Host.Actions.Landcell, currentTime );
 						
@@ -456,6 +474,32 @@ namespace PKHunter
 			}
 		}
 
+		// sorts the rows in place, by name A to Z or by count highest first, each row keeping its cells and colours
+		private void SortList( ListWrapper list, int columns, int sortColumn, bool byCount )
+		{
+			for ( int sorted = 1; sorted < list.RowCount; ++sorted )
+			{
+				for ( int row = list.RowCount - 1; row >= sorted; --row )
+				{
+					string above = list[ row - 1 ][ sortColumn ][ LIST_TEXT ].ToString();
+					string below = list[ row ][ sortColumn ][ LIST_TEXT ].ToString();
+
+					if ( byCount ? int.Parse( above ) < int.Parse( below ) : String.Compare( above, below, true ) > 0 )
+					{
+						for ( int column = 0; column < columns; ++column )
+						{
+							object text = list[ row ][ column ][ LIST_TEXT ];
+							System.Drawing.Color color = list[ row ][ column ].Color;
+							list[ row ][ column ][ LIST_TEXT ] = list[ row - 1 ][ column ][ LIST_TEXT ];
+							list[ row ][ column ].Color = list[ row - 1 ][ column ].Color;
+							list[ row - 1 ][ column ][ LIST_TEXT ] = text;
+							list[ row - 1 ][ column ].Color = color;
+						}
+					}
+				}
+			}
+		}
+
 		private void KilledByPlayer( string killerName )
 		{
 			UpdateList( killerName, listKilledBy );
@@ -464,6 +508,12 @@ namespace PKHunter
 		// ICHATEVENTS
 
 		// ICHARACTERSTATS
+		private void initCharStats()
+		{
+			mCharStats = Host.CharacterStats;
+			mCharStats.LoginComplete += new LoginCompleteEventHandler( mCharStats_LoginComplete );
+		}
+
 		private void destroyCharStats()
 		{
 			Marshal.ReleaseComObject( mCharStats );
@@ -1020,6 +1070,13 @@ namespace PKHunter
         }
 
 
+		private void initWorldFilter()
+		{
+			mWorld = Host.World;
+			mWorld.CreateObject += new CreateObjectEventHandler( mWorld_CreateObject );
+			mWorld.ChangeObject += new ChangeObjectEventHandler( mWorld_ChangeObject );
+		}
+
 		private void destroyWorldFilter()
 		{
 			Marshal.ReleaseComObject( mWorld );
@@ -1070,7 +1127,7 @@ namespace PKHunter
 							kill.UpdateKillShot( item );
 							killsUpdated++;
 						}
-						else if ( kill.killer.Equals( itemName ) )
+						else if ( itemName.Equals( kill.killer ) )
 						{
 							kill.UpdateWithRealKiller( item );
 							killsUpdated++;

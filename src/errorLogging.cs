@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace PKHunter
 {
@@ -7,7 +8,7 @@ namespace PKHunter
 
         internal static void LogError(string logFile, Exception ex)
         {
-            
+            File.AppendAllText( logFile, DateTime.Now + " " + ex + Environment.NewLine );
         }
     }
 }
