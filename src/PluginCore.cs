@@ -668,7 +668,8 @@ namespace PKHunter
 			{
 				if ( lastRequest != REQUEST_NONE )
 				{
-					throw new Exception( "last web request has not finished.  last request was " + lastRequest );
+					USER_DEBUG( "last web request has not finished.  last request was " + lastRequest );
+					return;
 				}
 
 				collection.Add( "server", getServerName() );
@@ -773,11 +774,11 @@ namespace PKHunter
 				}
                 writer.Write("</kills>");
 
-				updateLength = ( long )outputStream.Length;
-
 				writer.Close();
 
-				sBytes = Convert.ToBase64String( outputStream.GetBuffer(), 0, outputStream.GetBuffer().Length );
+				updateLength = ( long )outputStream.ToArray().Length;
+
+				sBytes = Convert.ToBase64String( outputStream.ToArray() );
 				updateSLength = ( long )sBytes.Length;
 			}
 			catch ( Exception e )
@@ -856,7 +857,7 @@ namespace PKHunter
         {
 			listStats.Clear();
             string[] lines;
-            if ( strText[ 0 ] != '0' )
+            if ( strText.Length > 0 && strText[ 0 ] != '0' )
             {
                 lines = strText.Split( '\n' );
                 foreach ( string line in lines )
@@ -1228,7 +1229,7 @@ namespace PKHunter
 
                 TimeSpan span = DateTime.Now - dt;
 
-                if (span.Seconds > 5)
+                if (span.TotalSeconds > 5)
                 {
                     waitingForCorpse.Remove(p.Key);
                 }

@@ -95,7 +95,8 @@ public class PluginTests
     {
         Game game = LoggedIn();
         Assert.Contains( "PKHunter: Welcome to PKHunter!", output.ToString() );
-        Play( game, "click ButtonConnect" );
+        // a click while the request is open leaves its answer to it
+        Play( game, "click ButtonConnect", "click ButtonCheckUpdate" );
         WaitFor( game, "\"Me\", is not authorized" );
     }
 

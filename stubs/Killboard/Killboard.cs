@@ -66,7 +66,8 @@ public class Killboard
 
             case "/update.php":
                 string update = form[ "update" ];
-                if ( update == null || Md5( update ) != form[ "check" ] ) return "0";
+                // check is the MD5 of the base64 text, key the length of the gzipped kills it holds
+                if ( update == null || Md5( update ) != form[ "check" ] || Convert.FromBase64String( update ).Length.ToString() != form[ "key" ] ) return "0";
                 string kills;
                 using ( GZipStream gzip = new GZipStream( new MemoryStream( Convert.FromBase64String( update ) ), CompressionMode.Decompress ) )
                     kills = new StreamReader( gzip ).ReadToEnd();
