@@ -8,7 +8,7 @@ namespace PKHunter
 {
     public class Kill
     {
-        private const LongValueKey LevelKey = (LongValueKey)25;
+        private const LongValueKey LevelKey = LongValueKey.keyCreatureLevel;
         private const LongValueKey MonarchKey = (LongValueKey)218103820;
         private const StringValueKey PatronKey = (StringValueKey)35;
 
@@ -104,7 +104,6 @@ namespace PKHunter
         public Kill(string killer,int killer_level,string victim,int victim_level,string killshot,int landCell,DateTime time)
         {
             this.killer = killer;
-            this.killer = killer;
             this.killer_level = killer_level;
             this.victim = victim;
             this.victim_level = victim_level;
@@ -113,7 +112,7 @@ namespace PKHunter
             this.time = time;
         }
 
-        public string GetKillXML(MD5CryptoServiceProvider x, int serverTimeOffset, string onlineKey)
+        public string GetKillXML(MD5CryptoServiceProvider hasher, int serverTimeOffset, string onlineKey)
         {
             TimeSpan epochTimespan =
                      time - new DateTime(1970, 1, 1);
@@ -159,7 +158,7 @@ namespace PKHunter
             String killPrehash = killFormatted + onlineKey;
 
             String hashedKill = "";
-             byte[] hashCode = x.ComputeHash(System.Text.Encoding.ASCII.GetBytes(killPrehash));
+             byte[] hashCode = hasher.ComputeHash(System.Text.Encoding.ASCII.GetBytes(killPrehash));
 
             for (int i = 0; i < hashCode.Length; i++)            
                 hashedKill += hashCode[i].ToString("x2").ToLower();
