@@ -392,7 +392,7 @@ namespace PKHunter
 					row[ COLUMN_KILL_SHOT ][ LIST_TEXT ] = killShot;
 					row[ COLUMN_VICTIM ][ LIST_TEXT ] = victimName;
 					row[ COLUMN_TIME ][ LIST_TEXT ] = time.ToString( "hh:mm:ss" );
-                    row[ 0 ].Color = System.Drawing.Color.Yellow;
+                    row[ COLUMN_KILLER ].Color = System.Drawing.Color.Yellow;
 			}
 			catch ( Exception e )
 			{
@@ -651,13 +651,13 @@ namespace PKHunter
         {
 			listStats.Clear();
             ListRow row = listStats.Add();
-            row[ 0 ][ 0 ] = "Looking up....";
+            row[ 0 ][ LIST_TEXT ] = "Looking up....";
             
 			NameValueCollection collection = new NameValueCollection();
 			collection.Add( "rand", ( new Random() ).Next().ToString() );
 			collection.Add( "search", statsForPlayer );
 			
-			PerformRequest( 5, "plugin_player_details.php", "POST", collection, true );
+			PerformRequest( REQUEST_GET_STATS, "plugin_player_details.php", "POST", collection, true );
 		}
 
 
@@ -776,10 +776,10 @@ namespace PKHunter
 
 				writer.Close();
 
-				updateLength = ( long )outputStream.ToArray().Length;
+				updateLength = outputStream.ToArray().Length;
 
 				sBytes = Convert.ToBase64String( outputStream.ToArray() );
-				updateSLength = ( long )sBytes.Length;
+				updateSLength = sBytes.Length;
 			}
 			catch ( Exception e )
 			{
@@ -864,21 +864,21 @@ namespace PKHunter
                 {
                     string[] values = line.Split( '\t' );
                     ListRow row = listStats.Add();
-                    row[ 0 ][ 0 ] = values[ 0 ];
-                    if ( values.Length > 1 ) row[ 1 ][ 0 ] = values[ 1 ];
+                    row[ 0 ][ LIST_TEXT ] = values[ 0 ];
+                    if ( values.Length > 1 ) row[ 1 ][ LIST_TEXT ] = values[ 1 ];
                 }
             }
             else
             {
                 ListRow row = listStats.Add();
-                row[ 0 ][ 0 ] = "Check for details";
-                row[ 1 ][ 0 ] = " failed.";
+                row[ 0 ][ LIST_TEXT ] = "Check for details";
+                row[ 1 ][ LIST_TEXT ] = " failed.";
                 row = listStats.Add();
                 lines = strText.Split( '\n' );
                 foreach ( string line in lines )
                 {
                     row = listStats.Add();
-                    row[ 1 ][ 0 ] = line;
+                    row[ 1 ][ LIST_TEXT ] = line;
                 }
                 
             }
@@ -992,11 +992,11 @@ namespace PKHunter
 					listWitnessed.Clear();
 
                     ListRow row = listWitnessed.Add();
-                    row[ 0 ][ 0 ] = "Could not connect to website";
+                    row[ 0 ][ LIST_TEXT ] = "Could not connect to website";
 					row = listWitnessed.Add();
-                    row[ 0 ][ 0 ] = "Error was: " + nResultCode;
+                    row[ 0 ][ LIST_TEXT ] = "Error was: " + nResultCode;
 					row = listWitnessed.Add();
-                    row[ 0 ][ 0 ] = "Please try again later.";
+                    row[ 0 ][ LIST_TEXT ] = "Please try again later.";
 
 					WriteToChat( "A " + nResultCode + " error occurred during a PKHunter request." );
 					WriteToChat( "Further automatic online attempts disabled.  Press 'connect' on the 'About' tab to try to reconnect." );
