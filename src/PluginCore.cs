@@ -288,15 +288,15 @@ namespace PKHunter
 		
 		
 				WorldObject killerObject = mWorld[ killer ];
-				WorldObject killsObject = mWorld[ killed ];
+				WorldObject killedObject = mWorld[ killed ];
 
-				if ( null != killerObject && killsObject != null
+				if ( null != killerObject && killedObject != null
 				     && killerObject.ObjectClass == eObjectClass.Player
-				     && killsObject.ObjectClass == eObjectClass.Player )
+				     && killedObject.ObjectClass == eObjectClass.Player )
 				{
 	
 						string killerName = killerObject.Name;
-						string killedName = killsObject.Name;
+						string killedName = killedObject.Name;
 						
 						int killerLevel = 0;
 						int killedLevel = 0;
@@ -333,17 +333,17 @@ namespace PKHunter
 						}
 						else
 						{
-							if ( killsObject.LongExists( LongValueKey.keyCreatureLevel, out killedLevel ) )
+							if ( killedObject.LongExists( LongValueKey.keyCreatureLevel, out killedLevel ) )
 							{
-								killedLevel = killsObject.Longs( LongValueKey.keyCreatureLevel, 0 );
+								killedLevel = killedObject.Longs( LongValueKey.keyCreatureLevel, 0 );
 							}
 						}
 
 
-						if ( !killsObject.HasIdData )
+						if ( !killedObject.HasIdData )
 						{
 							waitingForIdent[ killedName ] = "victim";
-							Host.Actions.RequestId( killsObject.GUID );
+							Host.Actions.RequestId( killedObject.GUID );
 						}
 
 						DEBUG( String.Format( "Witnessed GUID:{0:X} \"{1}\" kill GUID:{2:X} \"{3}\" i am {4:X}",
@@ -358,7 +358,7 @@ namespace PKHunter
 						if ( !IsInside( Host.Actions.Landcell ) ) killerObject.Coordinates( ref ns, ref ew );
 
 
-                        kills.Add( new Kill( killsObject, killerObject, Host.Actions.Landcell, currentTime ) );
+                        kills.Add( new Kill( killedObject, killerObject, Host.Actions.Landcell, currentTime ) );
 						SetUpdateText( "Waiting: " + ( ++waitingUpdates ) );
 						
 						AddKill( null, killedName, killerLevel, killedLevel, killerName, ( float )ns, ( float )ew, Host.Actions.Landcell, currentTime );
